@@ -53,8 +53,11 @@ namespace System.Windows.Media
     /// <summary>Shows the camera's viewfinder; giving it the camera starts the camera.</summary>
     public class VideoBrush : Brush
     {
+        internal Microsoft.Devices.PhotoCamera Camera;
+
         public void SetSource(Microsoft.Devices.PhotoCamera camera)
         {
+            Camera = camera;
             camera.Start();
         }
     }

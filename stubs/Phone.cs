@@ -224,6 +224,8 @@ namespace PhoneStandIn
             if (element is ProgressBar) return "(progress)";
             if (element is ItemsControl) return element.VisualChildren().Count() + " items";
             if (element is Image) return Picture(((Image)element).Source);
+            var panel = element as Panel;
+            if (panel != null && panel.Background is VideoBrush) return "[viewfinder " + ((VideoBrush)panel.Background).Camera.Resolution + "]";
             var button = element as Button;
             if (button == null) return null;
             var content = button.Content as FrameworkElement;
