@@ -110,6 +110,9 @@ namespace PrivateCamera
 
         protected override void OnNavigatingFrom(NavigatingCancelEventArgs e)
         {
+            // The start tile shows the number of photos once the camera page is left.
+            SetLiveTile();
+
             if (cam != null)
             {
                 // Dispose camera to minimize power consumption and to expedite shutdown.
@@ -481,6 +484,8 @@ namespace PrivateCamera
                     }
                     else
                     {
+                        // No focus follows, so a later focus (zoom, half-press) must not capture.
+                        isTaking = false;
                         cam.CaptureImage();
                     }
                 }
@@ -703,6 +708,9 @@ namespace PrivateCamera
             try
             {
                 Helper.DeletePicture(pn.BigFile);
+                // The shot is already listed, so it leaves the gallery with its files.
+                App.ViewModel.PhotoFiles.Remove(pn);
+                App.ViewModel.PhotoCount = App.ViewModel.PhotoFiles.Count;
                 pn = null;
             }
             catch
