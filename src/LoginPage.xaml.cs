@@ -44,6 +44,8 @@ namespace PrivateCamera
         protected override void OnBackKeyPress(System.ComponentModel.CancelEventArgs e)
         {
             NavigationService.Navigate(new Uri("/CameraPage.xaml", UriKind.Relative));
+            // The phone's own back action would close the app once the back stack is empty.
+            e.Cancel = true;
             // Loops until no entry is returned, so no earlier page stays on the back stack.
             var entry = NavigationService.RemoveBackEntry();
             while (entry != null)
