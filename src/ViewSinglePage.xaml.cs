@@ -77,6 +77,7 @@ namespace PrivateCamera
                 App.ViewModel.GetNext();
             else
                 App.ViewModel.GetPrevious();
+            LoadPhoto();
 
             CompositeTransform t = imgPhoto.RenderTransform as CompositeTransform;
             t.ScaleX = 1;

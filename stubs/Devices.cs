@@ -113,6 +113,12 @@ namespace Microsoft.Devices
         public static event EventHandler ShutterKeyPressed;
         public static event EventHandler ShutterKeyReleased;
 
+        /// <summary>A new start of the app has no handlers left from an earlier one.</summary>
+        internal static void Reset()
+        {
+            ShutterKeyHalfPressed = ShutterKeyPressed = ShutterKeyReleased = null;
+        }
+
         internal static void Press(string how)
         {
             var handler = how == "half" ? ShutterKeyHalfPressed : how == "full" ? ShutterKeyPressed : ShutterKeyReleased;

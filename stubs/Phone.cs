@@ -29,6 +29,9 @@ namespace PhoneStandIn
 
         private PhoneApplicationFrame frame;
 
+        /// <summary>The phone that runs the app, whose screen shows behind a question.</summary>
+        internal static Phone Current;
+
         public bool Closed { get; private set; }
 
         public static void Main(string[] args)
@@ -54,8 +57,9 @@ namespace PhoneStandIn
         {
             Dispatcher.Current.Clear();
             PhotoCamera.Scene = null;
+            CameraButtons.Reset();
             using (var store = IsolatedStorageFile.GetUserStoreForApplication()) store.CreateDirectory("Shared/ShellContent");
-            var phone = new Phone();
+            var phone = Current = new Phone();
             phone.Run(() =>
             {
                 var appType = typeof(Phone).Assembly.GetTypes().First(t => t.IsSubclassOf(typeof(Application)));
@@ -69,19 +73,20 @@ namespace PhoneStandIn
             return phone;
         }
 
-        /// <summary>Runs one command, then the app to rest, and prints the screen.</summary>
-        public void Do(string command)
+        /// <summary>Runs one command, then the app to rest, and prints the screen; a test may take the next command at once.</summary>
+        public void Do(string command, bool toRest = true)
         {
             var words = command.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0 || Closed) return;
-            Run(() => Command(words[0], words.Skip(1).ToArray()));
+            Run(() => Command(words[0], words.Skip(1).ToArray()), toRest);
         }
 
-        private void Run(Action action)
+        private void Run(Action action, bool toRest = true)
         {
             try
             {
                 action();
+                if (!toRest) return;
                 Dispatcher.Current.RunToRest();
             }
             catch (Exception e)

@@ -35,6 +35,11 @@ namespace Microsoft.Phone.Controls
 
     public class PhoneApplicationPage : Page
     {
+        public PhoneApplicationPage()
+        {
+            Orientation = PageOrientation.Portrait;
+        }
+
         public PageOrientation Orientation { get; set; }
         public SupportedPageOrientation SupportedOrientations { get; set; }
         public IApplicationBar ApplicationBar { get; set; }

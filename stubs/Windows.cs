@@ -240,7 +240,7 @@ namespace System.Windows
 
     public enum MessageBoxResult { None, OK, Cancel }
 
-    /// <summary>Prints its caption and text; with OKCancel the next input line, ok or cancel, answers.</summary>
+    /// <summary>Prints its caption and text; with OKCancel, the screen behind it too, and the next input line, ok or cancel, answers.</summary>
     public static class MessageBox
     {
         public static MessageBoxResult Show(string messageBoxText)
@@ -250,8 +250,12 @@ namespace System.Windows
 
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
         {
-            Phone.Print("-- message " + caption + "\n" + messageBoxText + (button == MessageBoxButton.OK ? "" : "\n-- ok or cancel?"));
-            if (button == MessageBoxButton.OK) return MessageBoxResult.OK;
+            if (button == MessageBoxButton.OK)
+            {
+                Phone.Print("-- message " + caption + "\n" + messageBoxText);
+                return MessageBoxResult.OK;
+            }
+            Phone.Print(Phone.Current.Screen() + "\n-- message " + caption + "\n" + messageBoxText + "\n-- ok or cancel?");
             return (Phone.ReadLine() ?? "").Trim() == "ok" ? MessageBoxResult.OK : MessageBoxResult.Cancel;
         }
     }
