@@ -112,7 +112,7 @@ namespace System.Windows.Media.Animation
 
 namespace System.Windows.Media.Imaging
 {
-    public enum BitmapCreateOptions { None, DelayCreation, IgnoreImageCache, BackgroundCreation }
+    public enum BitmapCreateOptions { None, DelayCreation }
 
     /// <summary>A picture as premultiplied ARGB pixels, row by row.</summary>
     public class BitmapSource : ImageSource

@@ -10,27 +10,9 @@ using PhoneStandIn;
 
 namespace System.Windows.Navigation
 {
-    public class NavigationEventArgs : EventArgs
-    {
-        internal NavigationEventArgs(object content, Uri uri)
-        {
-            Content = content;
-            Uri = uri;
-        }
+    public class NavigationEventArgs : EventArgs { }
 
-        public object Content { get; private set; }
-        public Uri Uri { get; private set; }
-    }
-
-    public class NavigatingCancelEventArgs : CancelEventArgs
-    {
-        internal NavigatingCancelEventArgs(Uri uri)
-        {
-            Uri = uri;
-        }
-
-        public Uri Uri { get; private set; }
-    }
+    public class NavigatingCancelEventArgs : CancelEventArgs { }
 
     public sealed class NavigationContext
     {
@@ -107,15 +89,15 @@ namespace System.Windows.Navigation
             var old = frame.Content as PhoneApplicationPage;
             if (old != null)
             {
-                old.NavigatingFrom(new NavigatingCancelEventArgs(uri));
+                old.NavigatingFrom(new NavigatingCancelEventArgs());
                 if (!back) backStack.Add(new JournalEntry { Source = current, Page = old });
-                old.NavigatedFrom(new NavigationEventArgs(page, uri));
+                old.NavigatedFrom(new NavigationEventArgs());
             }
             page.NavigationService = this;
             if (frame.Orientation != PageOrientation.None) page.Orientation = frame.Orientation;
             current = uri;
             frame.Content = page;
-            page.NavigatedTo(new NavigationEventArgs(page, uri));
+            page.NavigatedTo(new NavigationEventArgs());
         }
     }
 }

@@ -166,8 +166,8 @@ namespace PhoneStandIn
         /// <summary>The app leaves its page and closes.</summary>
         private void Close()
         {
-            Page.NavigatingFrom(new System.Windows.Navigation.NavigatingCancelEventArgs(null));
-            Page.NavigatedFrom(new System.Windows.Navigation.NavigationEventArgs(null, null));
+            Page.NavigatingFrom(new System.Windows.Navigation.NavigatingCancelEventArgs());
+            Page.NavigatedFrom(new System.Windows.Navigation.NavigationEventArgs());
             PhoneApplicationService.Raise("Closing");
             Closed = true;
             Print("-- the app has closed");

@@ -32,7 +32,7 @@ namespace Microsoft.Phone.Tasks
         }
     }
 
-    public enum MarketplaceContentType { Applications = 1, Music = 2 }
+    public enum MarketplaceContentType { Applications = 1 }
 
     public class MarketplaceDetailTask
     {

@@ -81,7 +81,7 @@ namespace System.Windows
 
     public enum Visibility { Visible, Collapsed }
 
-    public enum TextAlignment { Center, Left, Right, Justify }
+    public enum TextAlignment { Center, Left, Right }
 
     public struct FontWeight { }
 

@@ -18,12 +18,12 @@ namespace System.Windows
     public class DataTemplate
     {
         internal XElement Element;
-        internal PhoneStandIn.Xaml Loader;
+        internal object Component;
         internal List<object> Ancestors;
 
         internal FrameworkElement LoadContent(object item, FrameworkElement parent)
         {
-            var copy = (FrameworkElement)new PhoneStandIn.Xaml(Loader.Component, new Dictionary<string, object>()).Create(Element.Elements().First(), Ancestors);
+            var copy = (FrameworkElement)new PhoneStandIn.Xaml(Component, new Dictionary<string, object>()).Create(Element.Elements().First(), Ancestors);
             copy.DataContext = item;
             parent.Adopt(copy);
             return copy;
@@ -39,12 +39,12 @@ namespace PhoneStandIn
         private static readonly string[] DefaultNamespaces = { "System.Windows.Controls", "System.Windows.Media", "System.Windows.Media.Animation", "System.Windows.Shapes" };
         private static readonly object Skip = new object();
 
-        internal readonly object Component;
+        private readonly object component;
         private readonly Dictionary<string, object> scope;
 
         internal Xaml(object component, Dictionary<string, object> scope)
         {
-            Component = component;
+            this.component = component;
             this.scope = scope;
         }
 
@@ -72,7 +72,7 @@ namespace PhoneStandIn
 
         internal object Create(XElement e, List<object> ancestors)
         {
-            if (e.Name.LocalName == "DataTemplate") return new DataTemplate { Element = e, Loader = this, Ancestors = ancestors };
+            if (e.Name.LocalName == "DataTemplate") return new DataTemplate { Element = e, Component = component, Ancestors = ancestors };
             var type = TypeOf(e.Name.Namespace, e.Name.LocalName);
             if (type == null) throw new InvalidOperationException("The phone has no element " + e.Name);
             var obj = Activator.CreateInstance(type);
@@ -102,9 +102,9 @@ namespace PhoneStandIn
                 var ev = type.GetEvent(name);
                 if (ev != null)
                 {
-                    var method = Component.GetType().GetMethod(a.Value, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (method == null) throw new InvalidOperationException(Component.GetType().Name + " has no method " + a.Value + " for " + name);
-                    ev.AddEventHandler(obj, Delegate.CreateDelegate(ev.EventHandlerType, Component, method));
+                    var method = component.GetType().GetMethod(a.Value, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    if (method == null) throw new InvalidOperationException(component.GetType().Name + " has no method " + a.Value + " for " + name);
+                    ev.AddEventHandler(obj, Delegate.CreateDelegate(ev.EventHandlerType, component, method));
                     continue;
                 }
                 var property = type.GetProperty(name);

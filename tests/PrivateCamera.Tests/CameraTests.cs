@@ -135,10 +135,7 @@ namespace PrivateCamera.Tests
             Do("tap viewfinderCanvas");
             Do("tap viewfinderCanvas");
             var newest = App.ViewModel.PhotoFiles[0].BigFile;
-            Do("quit");
-
-            typeof(App).GetField("viewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-            Boot();
+            Restart();
             Assert.Contains("photoListBoxVertical: 2 items", Do("tap btnList"));
             Assert.Equal(newest, App.ViewModel.PhotoFiles[0].BigFile);
         }

@@ -35,9 +35,7 @@ namespace PrivateCamera.Tests
             Assert.DoesNotContain("secret", Encoding.UTF8.GetString(Helper.ReadBytesFromIsf("security.xml", false)));
             Assert.Contains("== LoginPage", Do("tap btnList"));
 
-            Do("quit");
-            typeof(App).GetField("viewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-            Boot();
+            Restart();
             Assert.Contains("== LoginPage", Do("tap btnList"));
         }
 
@@ -100,9 +98,7 @@ namespace PrivateCamera.Tests
             Assert.Contains("txtPassword: [•••] (disabled)", screen);
             Assert.Contains("[bar] login (disabled)", screen);
 
-            Do("quit");
-            typeof(App).GetField("viewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-            Boot();
+            Restart();
             Assert.Contains("[bar] login (disabled)", Do("tap btnList"));
         }
 

@@ -37,7 +37,21 @@ namespace PrivateCamera.Tests
             }
             var phoneFolder = Path.Combine(Home, "Phone");
             if (Directory.Exists(phoneFolder)) Directory.Delete(phoneFolder, true);
+            NewViewModel();
+        }
+
+        /// <summary>The app keeps one view model for the whole process; a new start makes a new one.</summary>
+        private static void NewViewModel()
+        {
             typeof(App).GetField("viewModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        /// <summary>Quits the app and starts it again, as a new process would.</summary>
+        protected string Restart()
+        {
+            Do("quit");
+            NewViewModel();
+            return Boot();
         }
 
         /// <summary>Starts the app as the phone does; returns what the phone printed.</summary>
