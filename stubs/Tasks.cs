@@ -20,13 +20,13 @@ namespace Microsoft.Phone.Tasks
 
         public event EventHandler<PhotoResult> Completed;
 
-        /// <summary>Asks for a picture file; an empty line cancels. The app is away while the chooser shows.</summary>
+        /// <summary>Asks for a picture file; an empty line, or no such file, cancels. The app is away while the chooser shows.</summary>
         public void Show()
         {
             PhoneApplicationService.Raise("Deactivated");
             PhoneStandIn.Phone.Print("-- choose a picture file (an empty line cancels)");
             var file = (PhoneStandIn.Phone.ReadLine() ?? "").Trim();
-            var result = new PhotoResult { ChosenPhoto = file == "" ? null : new MemoryStream(File.ReadAllBytes(file)) };
+            var result = new PhotoResult { ChosenPhoto = File.Exists(file) ? new MemoryStream(File.ReadAllBytes(file)) : null };
             PhoneApplicationService.Raise("Activated");
             Dispatcher.Current.BeginInvoke(() => Completed(this, result));
         }

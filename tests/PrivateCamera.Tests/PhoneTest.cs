@@ -31,10 +31,7 @@ namespace PrivateCamera.Tests
 
         protected PhoneTest()
         {
-            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
-            {
-                foreach (var file in store.GetFileNames("*")) store.DeleteFile(file);
-            }
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication()) store.Remove();
             var phoneFolder = Path.Combine(Home, "Phone");
             if (Directory.Exists(phoneFolder)) Directory.Delete(phoneFolder, true);
             NewViewModel();
