@@ -27,6 +27,12 @@ namespace PhoneStandIn
         public static TextReader Input = Console.In;
         public static TextWriter Output = Console.Out;
 
+        /// <summary>How many words each command needs after its name.</summary>
+        private static readonly Dictionary<string, int> Needs = new Dictionary<string, int>
+        {
+            { "tap", 1 }, { "type", 2 }, { "bar", 1 }, { "turn", 1 }, { "shutter", 1 }, { "scene", 1 }, { "flick", 2 }, { "drag", 3 }, { "pinch", 2 }
+        };
+
         private PhoneApplicationFrame frame;
 
         /// <summary>The phone that runs the app, whose screen shows behind a question.</summary>
@@ -78,6 +84,8 @@ namespace PhoneStandIn
         {
             var words = command.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0 || Closed) return;
+            int needed;
+            if (Needs.TryGetValue(words[0], out needed) && words.Length <= needed) words = new[] { "help" };
             Run(() => Command(words[0], words.Skip(1).ToArray()), toRest);
         }
 
