@@ -1,6 +1,7 @@
 // Stand-in for the phone itself, the program's Main: boots the app as the phone does, shows the page
 // as text and takes one command a line (taps, typing, the application bar, the back key, turning the
-// phone, the camera button, the camera's scene, gestures), running the app to rest after each.
+// phone, the camera button, the camera's scene, gestures), running the app to rest after each, unless
+// the line ends in " &".
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -79,10 +80,12 @@ namespace PhoneStandIn
             return phone;
         }
 
-        /// <summary>Runs one command, then the app to rest, and prints the screen; a test may take the next command at once.</summary>
-        public void Do(string command, bool toRest = true)
+        /// <summary>Runs one command, then the app to rest, and prints the screen; one that ends in " &" lets the next come at once.</summary>
+        public void Do(string command)
         {
             var words = command.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            var toRest = words.LastOrDefault() != "&";
+            if (!toRest) words = words.Take(words.Length - 1).ToArray();
             if (words.Length == 0 || Closed) return;
             int needed;
             if (Needs.TryGetValue(words[0], out needed) && words.Length <= needed) words = new[] { "help" };

@@ -122,7 +122,7 @@ namespace PrivateCamera.Tests
         public void CancelStopsTheExportBeforeTheNextPhoto()
         {
             SelectTenLargePhotos();
-            var printed = Start("bar export") + Do("tap btnCancel");
+            var printed = Do("bar export &") + Do("tap btnCancel");
 
             Assert.Contains("txtCurrent: cancelling", printed);
             Assert.InRange(CameraRoll().Length, 0, 9);
@@ -132,7 +132,7 @@ namespace PrivateCamera.Tests
         public void CancelStopsTheDeletionBeforeTheNextPhotoAndSaysHowManyWent()
         {
             SelectTenLargePhotos();
-            var printed = Start("bar delete") + Do("tap btnCancel");
+            var printed = Do("bar delete &") + Do("tap btnCancel");
             var deleted = int.Parse(Regex.Match(printed, @"(\d+) photos have been deleted").Groups[1].Value);
 
             Assert.InRange(deleted, 0, 9);

@@ -63,12 +63,6 @@ namespace PrivateCamera.Tests
             return Printed(answers, () => Phone.Do(command));
         }
 
-        /// <summary>Runs one command and lets the next come at once, before the app's work ends.</summary>
-        protected string Start(string command)
-        {
-            return Printed(new string[0], () => Phone.Do(command, false));
-        }
-
         private static string Printed(string[] answers, Action action)
         {
             var output = new StringWriter();
