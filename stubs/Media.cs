@@ -1,6 +1,8 @@
 // Stand-in for Silverlight for Windows Phone's System.Windows.Media, .Imaging and .Animation, and the
 // phone's PictureDecoder: transforms, brushes and colours as plain values; bitmaps as premultiplied
-// ARGB pixels, decoded, scaled and encoded through SkiaSharp; storyboards only record that they run.
+// ARGB pixels, decoded, scaled and encoded through SkiaSharp; WriteableBitmap.Render draws an Image's
+// pixels and a TextBlock's text (SkiaSharp's default typeface), nothing else; storyboards only record
+// that they run.
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -158,8 +160,11 @@ namespace System.Windows.Media.Imaging
 
         public int[] Pixels { get { return pixels; } }
 
-        /// <summary>Draws nothing: the stand-in has no renderer.</summary>
-        public void Render(UIElement element, Transform transform) { }
+        /// <summary>Draws an Image or a TextBlock, moved by the TranslateTransform given; any other element draws nothing.</summary>
+        public void Render(UIElement element, Transform transform)
+        {
+            PhoneStandIn.Pictures.Render(this, element, (TranslateTransform)transform);
+        }
 
         public void Invalidate() { }
     }
@@ -201,6 +206,9 @@ namespace PhoneStandIn
 {
     using System;
     using System.IO;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Media;
     using System.Windows.Media.Imaging;
 
     /// <summary>The phone's image codecs, through SkiaSharp.</summary>
@@ -226,13 +234,49 @@ namespace PhoneStandIn
 
         internal static void Encode(int[] pixels, int width, int height, Stream target, int targetWidth, int targetHeight, int quality)
         {
-            using (var bitmap = new SKBitmap(new SKImageInfo(width, height, SKColorType.Bgra8888, SKAlphaType.Premul)))
+            using (var bitmap = Bitmap(pixels, width, height))
             {
-                MemoryMarshal.AsBytes(pixels.AsSpan()).CopyTo(bitmap.GetPixelSpan());
                 var info = new SKImageInfo(Math.Max(1, targetWidth), Math.Max(1, targetHeight), SKColorType.Bgra8888, SKAlphaType.Premul);
                 using (var scaled = bitmap.Resize(info, new SKSamplingOptions(SKFilterMode.Linear)))
                     scaled.Encode(target, SKEncodedImageFormat.Jpeg, quality);
             }
+        }
+
+        /// <summary>An Image at its pixel size, or a TextBlock's text in its Foreground's colour at its FontSize, on the top line.</summary>
+        internal static void Render(WriteableBitmap target, UIElement element, TranslateTransform transform)
+        {
+            using (var bitmap = Bitmap(target.pixels, target.PixelWidth, target.PixelHeight))
+            {
+                using (var canvas = new SKCanvas(bitmap))
+                {
+                    canvas.Translate((float)transform.X, (float)transform.Y);
+                    var source = element is Image ? ((Image)element).Source as BitmapSource : null;
+                    var text = element as TextBlock;
+                    if (source != null)
+                    {
+                        using (var picture = Bitmap(source.pixels, source.PixelWidth, source.PixelHeight))
+                            canvas.DrawBitmap(picture, 0, 0);
+                    }
+                    else if (text != null)
+                    {
+                        var color = ((SolidColorBrush)text.Foreground).Color;
+                        using (var font = new SKFont(SKTypeface.Default, (float)text.FontSize) { Embolden = text.FontWeight.IsBold })
+                        using (var paint = new SKPaint { Color = new SKColor(color.R, color.G, color.B, color.A), IsAntialias = true })
+                        {
+                            var x = text.TextAlignment == TextAlignment.Right ? (float)text.Width - font.MeasureText(text.Text) : 0;
+                            canvas.DrawText(text.Text, x, -font.Metrics.Ascent, SKTextAlign.Left, font, paint);
+                        }
+                    }
+                }
+                MemoryMarshal.Cast<byte, int>(bitmap.GetPixelSpan()).CopyTo(target.pixels);
+            }
+        }
+
+        private static SKBitmap Bitmap(int[] pixels, int width, int height)
+        {
+            var bitmap = new SKBitmap(new SKImageInfo(width, height, SKColorType.Bgra8888, SKAlphaType.Premul));
+            MemoryMarshal.AsBytes(pixels.AsSpan()).CopyTo(bitmap.GetPixelSpan());
+            return bitmap;
         }
     }
 }

@@ -83,11 +83,14 @@ namespace System.Windows
 
     public enum TextAlignment { Center, Left, Right }
 
-    public struct FontWeight { }
+    public struct FontWeight
+    {
+        internal bool IsBold;
+    }
 
     public static class FontWeights
     {
-        public static FontWeight Bold { get { return new FontWeight(); } }
+        public static FontWeight Bold { get { return new FontWeight { IsBold = true }; } }
     }
 
     public class UIElement : DependencyObject

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using SkiaSharp;
 using Xunit;
@@ -108,9 +109,13 @@ namespace PrivateCamera.Tests
         {
             Boot();
             Do("tap viewfinderCanvas");
+            Do("tap viewfinderCanvas");
 
             Assert.Contains("-- tile: Private Camera, count 0, background isostore:/Shared/ShellContent/AAA.jpg", Do("tap btnList"));
-            Assert.Single(Stored("Shared/ShellContent/AAA.jpg"));
+            var tile = SKBitmap.Decode(Helper.ReadBytesFromIsf("Shared/ShellContent/AAA.jpg", false));
+            Func<int, int, bool> white = (x, y) => tile.GetPixel(x, y).Red > 200 && tile.GetPixel(x, y).Blue > 200;
+            Assert.Contains(Enumerable.Range(0, 60 * 60), i => white(113 + i % 60, i / 60));
+            Assert.DoesNotContain(Enumerable.Range(0, 173 * 86), i => white(i % 173, 87 + i / 173));
         }
 
         [Fact]
