@@ -1,7 +1,7 @@
 // Stand-in for the phone itself, the program's Main: boots the app as the phone does, shows the page
 // as text and takes one command a line (taps, typing, the application bar, the back key, turning the
-// phone, the camera button, the camera's scene, gestures), running the app to rest after each, unless
-// the line ends in " &".
+// phone, the camera button, the camera's scene, gestures), running the work already queued before each
+// and the app to rest after each, unless the line ends in " &".
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -80,7 +80,8 @@ namespace PhoneStandIn
             return phone;
         }
 
-        /// <summary>Runs one command, then the app to rest, and prints the screen; one that ends in " &" lets the next come at once.</summary>
+        /// <summary>Runs the work already queued for the UI thread, as the phone does while idle, then one command, then
+        /// the app to rest, and prints the screen; one that ends in " &" lets the next come at once.</summary>
         public void Do(string command)
         {
             var words = command.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -89,7 +90,11 @@ namespace PhoneStandIn
             if (words.Length == 0 || Closed) return;
             int needed;
             if (Needs.TryGetValue(words[0], out needed) && words.Length <= needed) words = new[] { "help" };
-            Run(() => Command(words[0], words.Skip(1).ToArray()), toRest);
+            Run(() =>
+            {
+                Dispatcher.Current.RunToRest(false);
+                Command(words[0], words.Skip(1).ToArray());
+            }, toRest);
         }
 
         private void Run(Action action, bool toRest = true)

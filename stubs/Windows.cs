@@ -375,15 +375,15 @@ namespace System.Windows.Threading
             }) { IsBackground = true }.Start();
         }
 
-        /// <summary>Runs the queue until it is empty and no background work is running.</summary>
-        internal void RunToRest()
+        /// <summary>Runs the queue until it is empty and, when told to wait, no background work is running.</summary>
+        internal void RunToRest(bool wait = true)
         {
             while (true)
             {
                 Action next;
                 lock (queue)
                 {
-                    while (queue.Count == 0 && running > 0) Monitor.Wait(queue);
+                    while (wait && queue.Count == 0 && running > 0) Monitor.Wait(queue);
                     if (queue.Count == 0) return;
                     next = queue.Dequeue();
                 }

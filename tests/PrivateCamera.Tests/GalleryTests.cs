@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using SkiaSharp;
 using Xunit;
 
@@ -122,9 +123,10 @@ namespace PrivateCamera.Tests
         public void CancelStopsTheExportBeforeTheNextPhoto()
         {
             SelectTenLargePhotos();
-            var printed = Do("bar export &") + Do("tap btnCancel");
+            Do("bar export &");
+            SpinWait.SpinUntil(() => CameraRoll().Length >= 2, 60000);
 
-            Assert.Contains("txtCurrent: cancelling", printed);
+            Assert.Contains("txtCurrent: cancelling", Do("tap btnCancel"));
             Assert.InRange(CameraRoll().Length, 0, 9);
         }
 
