@@ -30,9 +30,11 @@ namespace PrivateCamera
 
         private bool isTaking;
 
-        private CompositeTransform viewfinderTransform;
+        private CompositeTransform viewfinderTransform = new CompositeTransform() { CenterX = 0.5, CenterY = 0.5 };
 
         private PhotoListItemViewModel pn;
+
+        private PhotoListItemViewModel recycled;
 
         private DateTime t = DateTime.Now;
 
@@ -70,8 +72,8 @@ namespace PrivateCamera
                 || PhotoCamera.IsCameraTypeSupported(CameraType.FrontFacing))
             {
 
-                // Use Primary camera
-                cam = new PhotoCamera(CameraType.Primary);
+                // Use the primary camera, else the front-facing one.
+                cam = new PhotoCamera(PhotoCamera.IsCameraTypeSupported(CameraType.Primary) ? CameraType.Primary : CameraType.FrontFacing);
 
                 // Register callbacks
                 cam.Initialized += cam_Initialized;
@@ -88,6 +90,7 @@ namespace PrivateCamera
                 App.GetMemoryUsage("before viewfinderBrush");
 
                 viewfinderBrush.SetSource(cam);
+                viewfinderBrush.RelativeTransform = viewfinderTransform;
 
                 App.GetMemoryUsage("after viewfinderBrush");
 
@@ -189,8 +192,7 @@ namespace PrivateCamera
 
                 if (e.Orientation == PageOrientation.LandscapeRight)
                 {
-                    // A new transform starts with scale 1, so zoom is not shown again until
-                    // SetViewFinder runs.
+                    // A new transform starts with scale 1; SetViewFinder below shows the zoom again.
                     viewfinderTransform = new CompositeTransform()
                     {
                         CenterX = 0.5,
@@ -213,6 +215,7 @@ namespace PrivateCamera
                     viewfinderBrush.RelativeTransform = viewfinderTransform;
                     screenCompositeTransform.Rotation = 0;
                 }
+                SetViewFinder();
             }
 
             base.OnOrientationChanged(e);
@@ -436,8 +439,6 @@ namespace PrivateCamera
             viewfinderCanvas.Width = App.ViewModel.ViewFinderSize.Width;
             viewfinderCanvas.Height = App.ViewModel.ViewFinderSize.Height;
 
-            // This stays null until the first orientation change, and zoom is not applied before
-            // then.
             if (viewfinderTransform != null)
             {
                 viewfinderTransform.ScaleX = App.ViewModel.ZoomValue;
@@ -589,6 +590,7 @@ namespace PrivateCamera
 
             // Load Image as WriteableBitmap using PictureDecoder.
             WriteableBitmap photoTaken = PictureDecoder.DecodeJpeg(imageStream);
+            imageStream.Close();
             App.GetTimeUsage("DecodeJpeg");
 
             // A zoomed shot is cropped to the visible part before display and saving, so the
@@ -633,9 +635,10 @@ namespace PrivateCamera
             App.GetTimeUsage("Display");
 
             // Both files share this stem, so the thumbnail and the full image pair up by name.
-            var d = string.Format("{0:yyyyMMddHHssffff}", DateTime.Now);
+            var d = string.Format("{0:yyyyMMddHHmmssffff}", DateTime.Now);
 
-            pn = new PhotoListItemViewModel
+            // The save below keeps its own shot, since a next shot or a recycle changes pn.
+            var shot = pn = new PhotoListItemViewModel
             {
                 BigFile = d + ".photo",
                 SmallFile = d + ".tn"
@@ -660,7 +663,7 @@ namespace PrivateCamera
                         size = new Size(151 * resolution.Height / resolution.Width, 151);
                     }
 
-                    Helper.SaveWriteableBitmap(photoTaken, pn.SmallFile, size);
+                    Helper.SaveWriteableBitmap(photoTaken, shot.SmallFile, size);
                     App.GetTimeUsage("saved SmallFile", false);
                     GC.Collect();
                     App.GetMemoryUsage("saved SmallFile");
@@ -676,22 +679,29 @@ namespace PrivateCamera
                         size = new Size(resolution.Height, resolution.Width);
                     }
 
-                    Helper.SaveWriteableBitmap(photoTaken, pn.BigFile, size);
+                    Helper.SaveWriteableBitmap(photoTaken, shot.BigFile, size);
                     App.GetTimeUsage("saved BigFile", false);
                     App.GetMemoryUsage("saved BigFile");
                 });
 
             // InsertPhoto changes the view model bound to the UI, so it runs back on the
-            // dispatcher.
+            // dispatcher. A shot that could not be stored is not listed, and the phone says why.
             task.ObserveOnDispatcher().Subscribe(
                 (_) =>
                 {
-                    App.ViewModel.InsertPhoto(pn);
+                    // A shot recycled before its save ended is deleted now that its files exist.
+                    if (shot == recycled)
+                    {
+                        Helper.DeletePicture(shot.BigFile);
+                        return;
+                    }
+                    App.ViewModel.InsertPhoto(shot);
                     App.GetTimeUsage("InsertPhoto", false);
 
                     GC.Collect();
                     App.GetMemoryUsage("all done");
-                }
+                },
+                ex => MessageBox.Show(ex.Message)
                 );
 
         }
@@ -711,6 +721,7 @@ namespace PrivateCamera
                 // The shot is already listed, so it leaves the gallery with its files.
                 App.ViewModel.PhotoFiles.Remove(pn);
                 App.ViewModel.PhotoCount = App.ViewModel.PhotoFiles.Count;
+                recycled = pn;
                 pn = null;
             }
             catch
@@ -754,7 +765,7 @@ namespace PrivateCamera
                     MemoryStream stream = new MemoryStream();
                     bmp.SaveJpeg(stream, 173, 173, 0, 100);
 
-                    var buffer = stream.GetBuffer();
+                    var buffer = stream.ToArray();
 
                     // Tile images must be read from Shared/ShellContent in isolated storage, which
                     // the isostore URI below points at.

@@ -42,7 +42,9 @@ namespace PrivateCamera
                 Thread.Sleep(10 * 1000);
                 using (var isf = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    isf.DeleteFile(fn);
+                    // The file is gone already when the picture was deleted twice.
+                    if (isf.FileExists(fn))
+                        isf.DeleteFile(fn);
                 }
             }).Subscribe(); 
         }
@@ -204,6 +206,8 @@ namespace PrivateCamera
             }
             catch (Exception)
             {
+                // The caller learns that nothing was saved, for example when storage is full.
+                throw;
             }
         }
         public static byte[] ReadBytesFromIsf(string filename, bool isProtected)

@@ -490,7 +490,7 @@ namespace PrivateCamera
             var saveToLocal = Observable.ToAsync<WriteableBitmap, Stream, PhotoListItemViewModel>(
                 (p, s) =>
                 {
-                    var fileName = string.Format("{0:yyyyMMddHHssffff}", DateTime.Now);
+                    var fileName = string.Format("{0:yyyyMMddHHmmssffff}", DateTime.Now);
                     var newPhoto = new PhotoListItemViewModel
                                        {
                                            BigFile = fileName + ".photo",
@@ -557,7 +557,14 @@ namespace PrivateCamera
 
         public void SaveState()
         {
-            SaveSecurityInform();
+            // A failed save keeps the login details in memory only, so a login still goes on.
+            try
+            {
+                SaveSecurityInform();
+            }
+            catch (Exception)
+            {
+            }
         }
     }
 }

@@ -246,7 +246,9 @@ namespace PhoneStandIn
             if (element is ItemsControl) return element.VisualChildren().Count() + " items";
             if (element is Image) return Picture(((Image)element).Source);
             var panel = element as Panel;
-            if (panel != null && panel.Background is VideoBrush) return "[viewfinder " + ((VideoBrush)panel.Background).Camera.Resolution + "]";
+            var viewfinder = panel == null ? null : panel.Background as VideoBrush;
+            var zoom = viewfinder == null ? null : viewfinder.RelativeTransform as CompositeTransform;
+            if (viewfinder != null) return "[viewfinder " + viewfinder.Camera.Resolution + (zoom != null && zoom.ScaleX != 1 ? " zoom " + zoom.ScaleX : "") + "]";
             var button = element as Button;
             if (button == null) return null;
             var content = button.Content as FrameworkElement;

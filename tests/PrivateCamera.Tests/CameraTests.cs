@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using SkiaSharp;
 using Xunit;
 
@@ -25,6 +27,23 @@ namespace PrivateCamera.Tests
             Assert.Contains("btnList: [1]", Do("shutter release"));
             Do("shutter half");
             Assert.Contains("btnList: [2]", Do("shutter full"));
+
+            // A second shot before the first is saved: each is stored and listed once.
+            Do("tap btnFocus");
+            Do("tap viewfinderCanvas &");
+            Do("tap viewfinderCanvas");
+            Assert.Equal(4, App.ViewModel.PhotoFiles.Select(p => p.BigFile).Distinct().Count());
+            Assert.Equal(4, Stored("*.photo").Length);
+
+            // A shot that cannot be stored says so and is not listed.
+            var store = Directory.GetDirectories(Home, "AppFiles", SearchOption.AllDirectories).Single();
+            Directory.Move(store, store + ".away");
+            File.WriteAllText(store, "");
+            screen = Do("tap viewfinderCanvas");
+            File.Delete(store);
+            Directory.Move(store + ".away", store);
+            Assert.Contains("-- message", screen);
+            Assert.Contains("btnList: [4]", screen);
         }
 
         [Fact]
@@ -66,8 +85,10 @@ namespace PrivateCamera.Tests
         public void ZoomStaysBetweenOneAndFourAndAShotAtTwoKeepsTheCentreHalf()
         {
             Boot();
-            for (int i = 0; i < 4; i++) Do("tap btnZoomIn");
+            Assert.Contains("viewfinderCanvas: [viewfinder 640x480 zoom 2]", Do("tap btnZoomIn"));
+            for (int i = 0; i < 3; i++) Do("tap btnZoomIn");
             Assert.Equal(4, App.ViewModel.ZoomValue);
+            Assert.Contains("viewfinderCanvas: [viewfinder 640x480 zoom 4]", Do("turn landscape-right"));
             for (int i = 0; i < 4; i++) Do("tap btnZoomOut");
             Assert.Equal(1, App.ViewModel.ZoomValue);
 
@@ -93,6 +114,12 @@ namespace PrivateCamera.Tests
             Assert.Empty(App.ViewModel.PhotoFiles);
             Assert.Empty(Stored("*.photo"));
             Assert.Empty(Stored("*.tn"));
+
+            // Recycled while it is still being saved.
+            Do("tap viewfinderCanvas &");
+            Thread.Sleep(1000);
+            Assert.Contains("btnList: [0]", Do("tap btnRecycle"));
+            Assert.Empty(Stored("*.photo"));
         }
 
         [Fact]
