@@ -127,8 +127,10 @@ namespace PrivateCamera
                 DataContext = App.ViewModel.PhotoFiles;
                 SetListBoxOrientation(Orientation);
                 // UpdateImage casts RenderTransform to CompositeTransform, so one must be in place
-                // before the first pinch.
+                // before the first pinch. The zoom starts anew with it.
                 ContentPanel.RenderTransform = new CompositeTransform(); ;
+                TotalImageScale = 1.0d;
+                ImagePosition = new Point(0, 0);
 
                 //设置list的datasource及gesture的监听（zoom in zoom out）
                 photoListBoxHorizantal.ItemsSource = App.ViewModel.PhotoFiles;
@@ -150,6 +152,8 @@ namespace PrivateCamera
         {
             // Back always goes to the camera page, and the base handler is not called.
             NavigationService.Navigate(new Uri("/CameraPage.xaml", UriKind.Relative));
+            // The phone's own back action would start a second navigation.
+            e.Cancel = true;
         }
 
         /// <summary>
@@ -208,14 +212,15 @@ namespace PrivateCamera
                 this.btnCancel.IsEnabled = true;
                 this.txtCurrent.Text = "";
                 this.progressExport.Visibility = System.Windows.Visibility.Visible;
-                // The work starts only on Subscribe. Disposing the subscription disposes the
-                // returned BooleanDisposable, which the loop polls before each photo, so a photo
-                // already being saved still finishes.
+                // The work starts only on Subscribe. Cancel disposes only the BooleanDisposable,
+                // which the loop polls before each photo, so a photo already being saved still
+                // finishes and the subscription still hears of it and of the end.
                 var b = Observable.CreateWithDisposable<int>(
                     (IObserver<int> o) =>
                     {
 
                         var cancel = new BooleanDisposable();
+                        exportSubscription = cancel;
 
                         // The loop runs off the UI thread, so the handlers below reach the
                         // controls through Dispatcher.BeginInvoke.
@@ -240,7 +245,7 @@ namespace PrivateCamera
 
                 );
 
-                this.exportSubscription = b.Subscribe
+                b.Subscribe
                     (
                     (int i) =>
                     {
@@ -281,7 +286,7 @@ namespace PrivateCamera
         }
 
         /// <summary>
-        /// One cancel button serves both export and delete by disposing whichever subscription
+        /// One cancel button serves both export and delete by disposing whichever cancel flag
         /// exists.
         /// </summary>
         private void btnCancel_Click(object sender, RoutedEventArgs e)
@@ -424,6 +429,8 @@ namespace PrivateCamera
                     {
 
                         var cancel = new BooleanDisposable();
+                        // As in the export, cancel stops the loop and leaves the subscription.
+                        deleteSubscription = cancel;
 
                         // Each OnNext carries the running count, which the subscriber uses as a
                         // 1-based index into selected. Example: a count of 1 removes selected[0].
@@ -454,7 +461,7 @@ namespace PrivateCamera
                     }
 
                 );
-                this.deleteSubscription = b.Subscribe
+                b.Subscribe
                     (
                     (int i) =>
                     {
@@ -466,6 +473,7 @@ namespace PrivateCamera
                             App.ViewModel.PhotoFiles.Remove(
                                 selected[i - 1]
                                 );
+                            App.ViewModel.PhotoCount = App.ViewModel.PhotoFiles.Count;
                             this.txtCurrent.Text = msg;
                         }
                             );
@@ -509,6 +517,7 @@ namespace PrivateCamera
                    MessageBox.Show("The picture has been imported successfully.");
                }, ex => 
                {
+                   this.progressGrid.Visibility = System.Windows.Visibility.Collapsed;
                    MessageBox.Show(ex.StackTrace);
                });
             }

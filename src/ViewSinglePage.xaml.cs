@@ -143,7 +143,7 @@ namespace PrivateCamera
                     progressExport.Visibility = System.Windows.Visibility.Collapsed;
                     MessageBox.Show("The photo has been exported to Camera Roll");
                 },
-                ex=>{ progressExport.Visibility = System.Windows.Visibility.Collapsed; });
+                ex=>{ progressExport.Visibility = System.Windows.Visibility.Collapsed; MessageBox.Show(ex.Message); });
         }
 
         private void appbuttonDelete_Click(object sender, EventArgs e)
@@ -206,12 +206,12 @@ namespace PrivateCamera
                     }
                     else
                     {
-                        // A read that returns no bytes, or fails below, deletes the stored file at
-                        // photo.BigFile.
-                        Helper.DeletePicture(photo.BigFile);
+                        // A read that returns no bytes, or fails below, keeps the stored file and
+                        // only closes the loading overlay.
+                        this.progressGrid.Visibility = System.Windows.Visibility.Collapsed;
                     }
                 },
-                 ex => { Helper.DeletePicture(photo.BigFile); });
+                 ex => { this.progressGrid.Visibility = System.Windows.Visibility.Collapsed; });
             }
         }
     }

@@ -51,6 +51,12 @@ namespace PrivateCamera.Tests
             Do("turn landscape");
             Do("back");
             Assert.Contains("textBlock: 2/3", Do("tap btnPhoto 2"));
+
+            // A photo that cannot be read stays stored, and the loading overlay closes.
+            Do("back");
+            Helper.SaveBytesToIsf(new byte[] { 1, 2, 3 }, App.ViewModel.PhotoFiles[0].BigFile, false);
+            Assert.DoesNotContain("(progress)", Do("tap btnPhoto 1"));
+            Assert.Equal(3, Stored("*.photo").Length);
         }
 
         [Fact]
@@ -109,6 +115,7 @@ namespace PrivateCamera.Tests
             Assert.Contains("photoListBoxVertical: 1 items\n  1. imgPhoto: 113x151", screen);
             Assert.Single(Stored("*.photo"));
             Assert.Single(Stored("*.tn"));
+            Assert.Contains("btnList: [1]", Do("back"));
         }
 
         private void SelectTenLargePhotos()
@@ -126,8 +133,12 @@ namespace PrivateCamera.Tests
             Do("bar export &");
             SpinWait.SpinUntil(() => CameraRoll().Length >= 2, 60000);
 
-            Assert.Contains("txtCurrent: cancelling", Do("tap btnCancel"));
-            Assert.InRange(CameraRoll().Length, 0, 9);
+            var screen = Do("tap btnCancel");
+            var exported = int.Parse(Regex.Match(screen, @"(\d+) photos have been exported to Camera Roll").Groups[1].Value);
+
+            Assert.InRange(exported, 2, 9);
+            Assert.Equal(exported, CameraRoll().Length);
+            Assert.DoesNotContain("txtCurrent", screen);
         }
 
         [Fact]
@@ -139,6 +150,7 @@ namespace PrivateCamera.Tests
 
             Assert.InRange(deleted, 0, 9);
             Assert.Equal(10 - deleted, Stored("*.photo").Length);
+            Assert.Equal(10 - deleted, App.ViewModel.PhotoFiles.Count);
         }
 
         [Fact]
