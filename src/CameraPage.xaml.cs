@@ -619,7 +619,7 @@ namespace PrivateCamera
             {
                 //rotate image further if angle > 0
 
-                WriteableBitmap rotatedBitmap = ImageHelper.GetEmptyWriteableBitmapAfterRotatation(photoTaken, angle);
+                WriteableBitmap rotatedBitmap = ImageHelper.GetEmptyWriteableBitmapAfterRotation(photoTaken, angle);
                 ImageHelper.Rotate(photoTaken, rotatedBitmap, angle);
 
                 photoTaken = rotatedBitmap;

@@ -14,7 +14,7 @@ namespace PrivateCamera
         /// other angle keeps the size, including 0, negatives and values over 360, since no modulo
         /// is taken here.
         /// </summary>
-        public static WriteableBitmap GetEmptyWriteableBitmapAfterRotatation(WriteableBitmap orig, double angle)
+        public static WriteableBitmap GetEmptyWriteableBitmapAfterRotation(WriteableBitmap orig, double angle)
         {
             int width = orig.PixelWidth;
             int height = orig.PixelHeight;
@@ -34,7 +34,7 @@ namespace PrivateCamera
         /// <summary>
         /// Same size rule as the bitmap overload; fractional sizes are truncated first.
         /// </summary>
-        public static Size GetEmptyWriteableBitmapAfterRotatation(Size origSize, int angle)
+        public static Size GetEmptyWriteableBitmapAfterRotation(Size origSize, int angle)
         {
             int width = (int)origSize.Width;
             int height = (int)origSize.Height;
@@ -128,12 +128,12 @@ namespace PrivateCamera
         /// a time. The target must not exceed orig in either dimension. Example: 800x600 into
         /// 400x300 gives left 200 and top 150; row i starts at (i + 150) * 800 + 200.
         /// </summary>
-        public static void Blit(WriteableBitmap orig, WriteableBitmap bliteddImage)
+        public static void Blit(WriteableBitmap orig, WriteableBitmap blittedImage)
         {
             int width = orig.PixelWidth;
             int height = orig.PixelHeight;
-            int newWidth = bliteddImage.PixelWidth;
-            int newHeight = bliteddImage.PixelHeight;
+            int newWidth = blittedImage.PixelWidth;
+            int newHeight = blittedImage.PixelHeight;
 
             int left = (int)((width - newWidth) / 2.0);
             int top = (int)((height - newHeight) / 2.0);
@@ -142,12 +142,12 @@ namespace PrivateCamera
             {
                 int origIndex = (i + top) * width + left;
                 int newIndex = i * newWidth;
-                Array.Copy(orig.Pixels, origIndex, bliteddImage.Pixels, newIndex, newWidth);
+                Array.Copy(orig.Pixels, origIndex, blittedImage.Pixels, newIndex, newWidth);
             }
         }
 
         /// <summary>
-        /// rotatedImage must come from GetEmptyWriteableBitmapAfterRotatation with the same angle.
+        /// rotatedImage must come from GetEmptyWriteableBitmapAfterRotation with the same angle.
         /// Angles between the quarter turns snap up to the next one, so 45 acts as 90.
         /// </summary>
         public static void Rotate(WriteableBitmap orig, WriteableBitmap rotatedImage, double angle)

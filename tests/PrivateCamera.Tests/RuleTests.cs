@@ -22,14 +22,14 @@ namespace PrivateCamera.Tests
             var data = new ImageData { Width = 3, Height = 2, Pixels = new[] { 0, 1, 2, 3, 4, 5 } }.Rotate(angle);
             var bitmap = new WriteableBitmap(3, 2);
             Array.Copy(new[] { 0, 1, 2, 3, 4, 5 }, bitmap.Pixels, 6);
-            var rotated = ImageHelper.GetEmptyWriteableBitmapAfterRotatation(bitmap, angle);
+            var rotated = ImageHelper.GetEmptyWriteableBitmapAfterRotation(bitmap, angle);
             ImageHelper.Rotate(bitmap, rotated, angle);
 
             Assert.Equal(new[] { width, height }, new[] { data.Width, data.Height });
             Assert.Equal(expected, data.Pixels);
             Assert.Equal(new[] { width, height }, new[] { rotated.PixelWidth, rotated.PixelHeight });
             Assert.Equal(expected, rotated.Pixels);
-            Assert.Equal(new Size(width, height), ImageHelper.GetEmptyWriteableBitmapAfterRotatation(new Size(3, 2), angle));
+            Assert.Equal(new Size(width, height), ImageHelper.GetEmptyWriteableBitmapAfterRotation(new Size(3, 2), angle));
         }
 
         [Fact]
