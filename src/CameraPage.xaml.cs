@@ -32,7 +32,7 @@ namespace PrivateCamera
 
         private CompositeTransform viewfinderTransform = new CompositeTransform() { CenterX = 0.5, CenterY = 0.5 };
 
-        private PhotoListItemViewModel pn;
+        private PhotoListItemViewModel lastShot;
 
         private PhotoListItemViewModel recycled;
 
@@ -137,9 +137,9 @@ namespace PrivateCamera
 
         #region Camera event methods
 
-        void cam_Initialized(object sender, CameraOperationCompletedEventArgs e1)
+        void cam_Initialized(object sender, CameraOperationCompletedEventArgs e)
         {
-            if (e1.Succeeded)
+            if (e.Succeeded)
             {
                 // Initialized is raised off the UI thread, and the view-model properties set below
                 // are bound to the UI. When initialization fails nothing here is set.
@@ -635,13 +635,13 @@ namespace PrivateCamera
             App.GetTimeUsage("Display");
 
             // Both files share this stem, so the thumbnail and the full image pair up by name.
-            var d = string.Format("{0:yyyyMMddHHmmssffff}", DateTime.Now);
+            var fileName = string.Format("{0:yyyyMMddHHmmssffff}", DateTime.Now);
 
-            // The save below keeps its own shot, since a next shot or a recycle changes pn.
-            var shot = pn = new PhotoListItemViewModel
+            // The save below keeps its own shot, since a next shot or a recycle changes lastShot.
+            var shot = lastShot = new PhotoListItemViewModel
             {
-                BigFile = d + ".photo",
-                SmallFile = d + ".tn"
+                BigFile = fileName + ".photo",
+                SmallFile = fileName + ".tn"
             };
 
             // Both saves run off the UI thread. The photo is added to the list only after both
@@ -717,12 +717,12 @@ namespace PrivateCamera
 
             try
             {
-                Helper.DeletePicture(pn.BigFile);
+                Helper.DeletePicture(lastShot.BigFile);
                 // The shot is already listed, so it leaves the gallery with its files.
-                App.ViewModel.PhotoFiles.Remove(pn);
+                App.ViewModel.PhotoFiles.Remove(lastShot);
                 App.ViewModel.PhotoCount = App.ViewModel.PhotoFiles.Count;
-                recycled = pn;
-                pn = null;
+                recycled = lastShot;
+                lastShot = null;
             }
             catch
             {

@@ -19,8 +19,8 @@ namespace PrivateCamera
             // The photo is decrypted here, then exported under a new GUID name, so each export
             // adds a separate camera roll entry.
             var buffer = Helper.ReadBytesFromIsf(photoName, true);
-            var mlo = new MediaLibrary();
-            mlo.SavePictureToCameraRoll(string.Format("{0}.jpg", Guid.NewGuid().ToString()), buffer);
+            var mediaLibrary = new MediaLibrary();
+            mediaLibrary.SavePictureToCameraRoll(string.Format("{0}.jpg", Guid.NewGuid().ToString()), buffer);
         }
         //does not remove temp file
         public static void DeletePicture(string fileName)
@@ -28,14 +28,14 @@ namespace PrivateCamera
             // Either extension is stripped, so the name may be given with .photo, with .tn or
             // bare.
             var fn = fileName.Replace(".photo", "").Replace(".tn", "");
-            var afn = fn + ".photo";
-            var afn2 = fn + ".tn";
-            Helper.DeleteFile(afn);
+            var bigFile = fn + ".photo";
+            var smallFile = fn + ".tn";
+            Helper.DeleteFile(bigFile);
             // The .tn file is removed on a background thread after 10 seconds, so this method
             // returns before it is gone.
-            Helper.DeleteBigFile(afn2);
+            Helper.DeleteFileLater(smallFile);
         }
-        static void DeleteBigFile(string fn)
+        static void DeleteFileLater(string fn)
         {
             Observable.Start(() =>
             {

@@ -40,9 +40,9 @@ namespace PrivateCamera
             IObservable<PhotoListItemViewModel> importTask = App.ViewModel.Import(picture.GetImage());
             // Moves the result onto the UI thread, which the message box and navigation below
             // require.
-            importTask.ObserveOnDispatcher().Subscribe(pn =>
+            importTask.ObserveOnDispatcher().Subscribe(newPhoto =>
             {
-                App.ViewModel.InsertPhoto(pn);
+                App.ViewModel.InsertPhoto(newPhoto);
                 if (MessageBox.Show("Do you want to view all private pictures? \nPress OK to continue. \nPress Cancel to go back to Picture viewer.", "Picture has been imported", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
                     // An empty password means none is set, so the login is skipped.

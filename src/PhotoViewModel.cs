@@ -372,7 +372,7 @@ namespace PrivateCamera
             }
         }
 
-        public IObservable<Unit[]> Save(Stream photoStream, PhotoListItemViewModel PhotoName)
+        public IObservable<Unit[]> Save(Stream photoStream, PhotoListItemViewModel newPhoto)
         {
             Profiler.Start("save");
             App.GetMemoryUsage("Save0");
@@ -453,7 +453,7 @@ namespace PrivateCamera
                 {
                     newResolution = new Size(Resolution.Height, Resolution.Width);
                 }
-                Helper.SaveWriteableBitmap(photo, PhotoName.BigFile, newResolution);
+                Helper.SaveWriteableBitmap(photo, newPhoto.BigFile, newResolution);
             }
             ),
             Observable.Start(() =>
@@ -471,7 +471,7 @@ namespace PrivateCamera
                     newResolution = new Size(151 * Resolution.Height / Resolution.Width,
                         151);
                 }
-                Helper.SaveWriteableBitmap(photo, PhotoName.SmallFile, newResolution);
+                Helper.SaveWriteableBitmap(photo, newPhoto.SmallFile, newResolution);
             }));
             // The total save time is measured once the joined sequence ends.
             var finalResult = result.Finally(() => {

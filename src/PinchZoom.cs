@@ -11,8 +11,8 @@ namespace PrivateCamera
         /// </summary>
         public static float GetScaleFactor(Point p1, Point p2, Point oldP1, Point oldP2)
         {
-            Vector2 delta;    // New fingers position
-            Vector2 origDelta;// Old posision
+            Vector2 delta1;   // First finger's move
+            Vector2 delta2;   // Second finger's move
 
             Vector2 position1 = new Vector2((float)p1.X, (float)p1.Y);
             Vector2 position2 = new Vector2((float)p2.X, (float)p2.Y);
@@ -20,10 +20,10 @@ namespace PrivateCamera
             Vector2 oldPosition1 = new Vector2((float)oldP1.X, (float)oldP1.Y);
             Vector2 oldPosition2 = new Vector2((float)oldP2.X, (float)oldP2.Y);
 
-            delta = position1 - oldPosition1;
-            origDelta = position2 - oldPosition2;
+            delta1 = position1 - oldPosition1;
+            delta2 = position2 - oldPosition2;
 
-            return GetScaleFactor(position1, position2, delta, origDelta);
+            return GetScaleFactor(position1, position2, delta1, delta2);
 
         }
         /// <summary>
@@ -31,12 +31,12 @@ namespace PrivateCamera
         /// </summary>
         public static float GetScaleFactor(Vector2 position1, Vector2 position2, Vector2 delta1, Vector2 delta2)
         {
-            // Calculate the current vector
-            Vector2 curDelta = position1 - delta1;
-            Vector2 newDelta = position2 - delta2;
+            // Calculate the old finger positions
+            Vector2 oldPosition1 = position1 - delta1;
+            Vector2 oldPosition2 = position2 - delta2;
 
             float distanceMove = Vector2.Distance(position1, position2);
-            float distanceOld = Vector2.Distance(curDelta, newDelta);
+            float distanceOld = Vector2.Distance(oldPosition1, oldPosition2);
 
 
             // A zero distance means both fingers sit on one point; returning 1 avoids a division
@@ -53,13 +53,13 @@ namespace PrivateCamera
         /// </summary>
         public static Vector2 GetTranslationDelta(Vector2 position1, Vector2 position2, Vector2 delta1, Vector2 delta2, Vector2 objectPos, float scaleFactor)
         {
-            // Calculate the current vector
-            Vector2 curDelta = position1 - delta1;
-            Vector2 newDelta = position2 - delta2;
+            // Calculate the old finger positions
+            Vector2 oldPosition1 = position1 - delta1;
+            Vector2 oldPosition2 = position2 - delta2;
 
             // Calculate the target position 
-            Vector2 p1 = position1 + (objectPos - curDelta) * scaleFactor;
-            Vector2 p2 = position2 + (objectPos - newDelta) * scaleFactor;
+            Vector2 p1 = position1 + (objectPos - oldPosition1) * scaleFactor;
+            Vector2 p2 = position2 + (objectPos - oldPosition2) * scaleFactor;
 
             // Averaging the two targets keeps the object centred between the fingers when they
             // move unevenly.
@@ -72,8 +72,8 @@ namespace PrivateCamera
 
         public static Vector2 GetTranslationDelta(Point p1, Point p2, Point oldP1, Point oldP2, Point pos, float scaleFactor)
         {
-            Vector2 delta;    // New fingers position
-            Vector2 origDelta;// Old posision
+            Vector2 delta1;   // First finger's move
+            Vector2 delta2;   // Second finger's move
 
             Vector2 position1 = new Vector2((float)p1.X, (float)p1.Y);
             Vector2 position2 = new Vector2((float)p2.X, (float)p2.Y);
@@ -81,12 +81,12 @@ namespace PrivateCamera
             Vector2 oldPosition1 = new Vector2((float)oldP1.X, (float)oldP1.Y);
             Vector2 oldPosition2 = new Vector2((float)oldP2.X, (float)oldP2.Y);
 
-            delta = position1 - oldPosition1;
-            origDelta = position2 - oldPosition2;
+            delta1 = position1 - oldPosition1;
+            delta2 = position2 - oldPosition2;
 
             Vector2 objectPos = new Vector2((float)pos.X, (float)pos.Y);
 
-            return GetTranslationDelta(position1, position2, delta, origDelta, objectPos, scaleFactor);
+            return GetTranslationDelta(position1, position2, delta1, delta2, objectPos, scaleFactor);
 
         }
 

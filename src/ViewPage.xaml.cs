@@ -215,7 +215,7 @@ namespace PrivateCamera
                 // The work starts only on Subscribe. Cancel disposes only the BooleanDisposable,
                 // which the loop polls before each photo, so a photo already being saved still
                 // finishes and the subscription still hears of it and of the end.
-                var b = Observable.CreateWithDisposable<int>(
+                var export = Observable.CreateWithDisposable<int>(
                     (IObserver<int> o) =>
                     {
 
@@ -245,7 +245,7 @@ namespace PrivateCamera
 
                 );
 
-                b.Subscribe
+                export.Subscribe
                     (
                     (int i) =>
                     {
@@ -424,7 +424,7 @@ namespace PrivateCamera
                 this.btnCancel.IsEnabled = true;
                 this.txtCurrent.Text = "";
                 this.progressExport.Visibility = System.Windows.Visibility.Visible;
-                var b = Observable.CreateWithDisposable<int>(
+                var deletion = Observable.CreateWithDisposable<int>(
                     (IObserver<int> o) =>
                     {
 
@@ -461,7 +461,7 @@ namespace PrivateCamera
                     }
 
                 );
-                b.Subscribe
+                deletion.Subscribe
                     (
                     (int i) =>
                     {
@@ -510,9 +510,9 @@ namespace PrivateCamera
                 var pipe = App.ViewModel.Import(e.ChosenPhoto);
                // Observed on the dispatcher, so the insert into the bound collection and the
                // progress change run on the UI thread.
-               pipe.ObserveOnDispatcher().Subscribe(pn => 
+               pipe.ObserveOnDispatcher().Subscribe(newPhoto => 
                {
-                   App.ViewModel.InsertPhoto(pn);
+                   App.ViewModel.InsertPhoto(newPhoto);
                    this.progressGrid.Visibility = System.Windows.Visibility.Collapsed;
                    MessageBox.Show("The picture has been imported successfully.");
                }, ex => 
