@@ -36,8 +36,6 @@ namespace PrivateCamera
 
         private PhotoListItemViewModel recycled;
 
-        private DateTime t = DateTime.Now;
-
         private Microsoft.Xna.Framework.Media.MediaLibrary library = new Microsoft.Xna.Framework.Media.MediaLibrary();
 
         public CameraPage()
@@ -357,11 +355,6 @@ namespace PrivateCamera
 
             IEnumerable<Size> resolutions = cam.AvailableResolutions;
             int resolutionsCount = resolutions.Count();
-
-            for (int i = 0; i < resolutionsCount; i++)
-            {
-                Size res = resolutions.ElementAt(i);
-            }
 
             // Steps to the next resolution and wraps to the first after the last.
             Size newRes = resolutions.ElementAt((currentResIndex + 1) % resolutionsCount);

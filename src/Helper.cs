@@ -13,7 +13,6 @@ namespace PrivateCamera
 {
     public class Helper
     {
-        static Action au;
         public static void ReadAndSaveToCameraRoll(string photoName)
         {
             // The photo is decrypted here, then exported under a new GUID name, so each export
@@ -147,8 +146,7 @@ namespace PrivateCamera
             {
                 var buffer = ReadBytesFromIsf(filename, true);
                 var stream = new MemoryStream(buffer); 
-                var wb = stream.ToWriteableBitmap();
-                return wb;
+                return stream.ToWriteableBitmap();
             }
             catch (Exception)
             {
@@ -162,8 +160,7 @@ namespace PrivateCamera
                 var buffer = ReadBytesFromIsf(filename, true);
                 MemoryStream ms = new MemoryStream(buffer);
                 ms.Position = 0;
-                var wb = ms.DecodeToWriteableBitmap(maxSize); 
-                return wb;
+                return ms.DecodeToWriteableBitmap(maxSize);
             }
             catch (Exception)
             {
@@ -178,8 +175,7 @@ namespace PrivateCamera
                 var files = isf.GetFileNames("*.photo");
                 // OrderBy is lazy and calls GetCreationTime, so ToArray must run inside the using
                 // block while the store is still open. The result lists photos oldest first.
-                var withtime = files.OrderBy(s => isf.GetCreationTime(s));
-                return withtime.ToArray();
+                return files.OrderBy(s => isf.GetCreationTime(s)).ToArray();
             } 
         }
         public static void SaveBytesToIsf(byte[] bytes, string filename, bool isProtected)

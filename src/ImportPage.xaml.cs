@@ -35,8 +35,7 @@ namespace PrivateCamera
             // WriteableBitmap below would then get no pixels.
             image.CreateOptions = BitmapCreateOptions.None;
             image.SetSource(picture.GetImage());
-            var wb = new WriteableBitmap(image);
-            importImage.Source = wb;
+            importImage.Source = new WriteableBitmap(image);
             IObservable<PhotoListItemViewModel> importTask = App.ViewModel.Import(picture.GetImage());
             // Moves the result onto the UI thread, which the message box and navigation below
             // require.

@@ -513,8 +513,7 @@ namespace PrivateCamera
                     Helper.SaveWriteableBitmap(p, newPhoto.SmallFile, newResolution);
                     return newPhoto;
                 });
-            var result = saveToLocal(photo, photoStream);
-            return result;
+            return saveToLocal(photo, photoStream);
         }
 
         public void SaveSecurityInform()

@@ -29,8 +29,7 @@ namespace PrivateCamera
         {
             var src = new BitmapImage();
             src.SetSource(imageStream);
-            var wb = new WriteableBitmap(src);
-            return (wb);
+            return new WriteableBitmap(src);
         }
 	}
 }

@@ -128,7 +128,7 @@ namespace PrivateCamera
                 SetListBoxOrientation(Orientation);
                 // UpdateImage casts RenderTransform to CompositeTransform, so one must be in place
                 // before the first pinch. The zoom starts anew with it.
-                ContentPanel.RenderTransform = new CompositeTransform(); ;
+                ContentPanel.RenderTransform = new CompositeTransform();
                 TotalImageScale = 1.0d;
                 ImagePosition = new Point(0, 0);
 
@@ -192,8 +192,7 @@ namespace PrivateCamera
         {
             // The tapped element's DataContext is the photo, handed to the single-photo page
             // through the shared view model.
-            var p = (sender as FrameworkElement).DataContext as PhotoListItemViewModel;
-            App.ViewModel.Photo = p;
+            App.ViewModel.Photo = (sender as FrameworkElement).DataContext as PhotoListItemViewModel;
             NavigationService.Navigate(new Uri("/ViewSinglePage.xaml", UriKind.Relative));
         }
 
@@ -294,7 +293,7 @@ namespace PrivateCamera
             if (exportSubscription != null) exportSubscription.Dispose();
             if (deleteSubscription != null) deleteSubscription.Dispose();
             // Shown at once, although the worker stops only at its next check.
-            this.txtCurrent.Text = string.Format("cancelling");
+            this.txtCurrent.Text = "cancelling";
             this.btnCancel.IsEnabled = false;
             VibrateController.Default.Start(TimeSpan.FromSeconds(0.1));
 
@@ -302,8 +301,7 @@ namespace PrivateCamera
 
         private void Image_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
-            var p = (sender as FrameworkElement).DataContext as PhotoListItemViewModel;
-            App.ViewModel.Photo = p;
+            App.ViewModel.Photo = (sender as FrameworkElement).DataContext as PhotoListItemViewModel;
             NavigationService.Navigate(new Uri("/ViewSinglePage.xaml", UriKind.Relative));
         }
 
