@@ -183,7 +183,7 @@ namespace PrivateCamera
         {
             // Disposing sets the cancel flag, so the export loop stops at its next photo once the
             // page is left.
-            if (exportSubscription != null) exportSubscription.Dispose();
+            if (exportCancel != null) exportCancel.Dispose();
             base.OnNavigatedFrom(e);
         }
 
@@ -196,7 +196,7 @@ namespace PrivateCamera
             NavigationService.Navigate(new Uri("/ViewSinglePage.xaml", UriKind.Relative));
         }
 
-        private IDisposable exportSubscription;
+        private IDisposable exportCancel;
 
 
         private void appButtonExportAll_Click(object sender, EventArgs e)
@@ -219,7 +219,7 @@ namespace PrivateCamera
                     {
 
                         var cancel = new BooleanDisposable();
-                        exportSubscription = cancel;
+                        exportCancel = cancel;
 
                         // The loop runs off the UI thread, so the handlers below reach the
                         // controls through Dispatcher.BeginInvoke.
@@ -290,8 +290,8 @@ namespace PrivateCamera
         /// </summary>
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            if (exportSubscription != null) exportSubscription.Dispose();
-            if (deleteSubscription != null) deleteSubscription.Dispose();
+            if (exportCancel != null) exportCancel.Dispose();
+            if (deleteCancel != null) deleteCancel.Dispose();
             // Shown at once, although the worker stops only at its next check.
             this.txtCurrent.Text = "cancelling";
             this.btnCancel.IsEnabled = false;
@@ -408,7 +408,7 @@ namespace PrivateCamera
             }
         }
 
-        IDisposable deleteSubscription;
+        IDisposable deleteCancel;
 
         private void appButtonDelete_Click(object sender, EventArgs e)
         {
@@ -428,7 +428,7 @@ namespace PrivateCamera
 
                         var cancel = new BooleanDisposable();
                         // As in the export, cancel stops the loop and leaves the subscription.
-                        deleteSubscription = cancel;
+                        deleteCancel = cancel;
 
                         // Each OnNext carries the running count, which the subscriber uses as a
                         // 1-based index into selected. Example: a count of 1 removes selected[0].
