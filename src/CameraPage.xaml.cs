@@ -432,11 +432,8 @@ namespace PrivateCamera
             viewfinderCanvas.Width = App.ViewModel.ViewFinderSize.Width;
             viewfinderCanvas.Height = App.ViewModel.ViewFinderSize.Height;
 
-            if (viewfinderTransform != null)
-            {
-                viewfinderTransform.ScaleX = App.ViewModel.ZoomValue;
-                viewfinderTransform.ScaleY = App.ViewModel.ZoomValue;
-            }
+            viewfinderTransform.ScaleX = App.ViewModel.ZoomValue;
+            viewfinderTransform.ScaleY = App.ViewModel.ZoomValue;
 
             // The zoomed brush may draw past the viewfinder size, so drawing is clipped to it.
             viewfinderCanvas.Clip = new RectangleGeometry()
